@@ -137,6 +137,14 @@ namespace ButtonControl
 
 		private void setPicture (Image ima)
 		{
+			// While colorize is on, a copy with overlaycolor painted over it is shown.
+			if (colorize && ima != null)
+			{
+				ima = new Bitmap (ima);
+				using (Graphics g = Graphics.FromImage (ima))
+				using (SolidBrush brush = new SolidBrush (overlaycolor))
+					g.FillRectangle (brush, 0, 0, ima.Width, ima.Height);
+			}
 			// The flag is static, so it is shared by every Button. A call that finds it taken
 			// drops its picture instead of waiting.
 			if (System.Threading.Interlocked.Exchange (ref usingResource, 1) == 0)
@@ -256,12 +264,14 @@ namespace ButtonControl
 			set 
 			{
 				overlaycolor = value;  colorize = true;
+				statusSetAction (Enabled);
 			}
 		}
 
 		public void RemoveColorize ()
 		{
 			colorize = false;
+			statusSetAction (Enabled);
 		}
 
 		/// <summary>

@@ -200,5 +200,16 @@ namespace ButtonControl.Tests
 			button.SetProperty (ButtonProperty.Transparent, false);
 			Assert.Equal (SystemColors.Control, button.BackColor);
 		}
+
+		[Fact]
+		public void ColorizeWithTintsTheShownPictureAndRemoveColorizeClearsIt ()
+		{
+			button.Image = Plain (Color.Blue);
+			button.ColorizeWith = Color.FromArgb (128, 255, 0, 0);
+			Assert.InRange (Shown.R, 126, 130);
+			Assert.InRange (Shown.B, 125, 129);
+			button.RemoveColorize ();
+			Assert.Equal (Color.FromArgb (0, 0, 255), Shown);
+		}
 	}
 }
