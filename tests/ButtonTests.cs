@@ -24,7 +24,11 @@ namespace ButtonControl.Tests
 		{
 			form.Controls.Add (button);
 			button.EventButton += (sender, e) => events.Add ("Button " + e.Event);
-			button.EventMouse += (sender, e) => { if (e.Event != EventTypeButton.MouseMove) events.Add ("Mouse " + e.Event); };
+			button.EventMouse += (sender, e) =>
+			{
+				if (e.Event != EventTypeButton.MouseMove)
+					events.Add ("Mouse " + e.Event);
+			};
 			form.Show ();
 			Application.DoEvents ();
 		}
@@ -44,12 +48,18 @@ namespace ButtonControl.Tests
 
 		PictureBox Box
 		{
-			get { return button.Controls.OfType<PictureBox> ().Single (); }
+			get
+			{
+				return button.Controls.OfType<PictureBox> ().Single ();
+			}
 		}
 
 		Color Shown
 		{
-			get { return ((Bitmap) Box.Image).GetPixel (0, 0); }
+			get
+			{
+				return ((Bitmap) Box.Image).GetPixel (0, 0);
+			}
 		}
 
 		void Raise (string name, MouseButtons buttons = MouseButtons.None, int x = 1, int y = 1)
