@@ -200,12 +200,22 @@ namespace ButtonControl
 						this.ButtonUp ();
 					}
 				}
+				else
+				{
+					// Under a disabled parent base.Enabled reads false already; the button's own
+					// state is still set, so it holds once the parent is enabled again.
+					base.Enabled = value;
+				}
 			}
 		}
 
 		private void Button_EnabledChanged (Object sender, System.EventArgs e)
 		{
-			this.Enabled = base.Enabled;
+			// Also raised when base.Enabled or the parent's Enabled changes, where the setter
+			// above is not reached.
+			statusSetAction (base.Enabled);
+			if (!base.Enabled)
+				this.ButtonUp ();
 		}
 
 		public bool Visible
@@ -352,10 +362,11 @@ namespace ButtonControl
 						return (byte) 0;
 				}
 			}
-			Bitmap bmp = new Bitmap (value);
+			Bitmap copy = new Bitmap (value);
 			// Cloning to 32bppArgb makes every pixel four bytes in B, G, R, A order. Stride is
 			// then width * 4, so Height * Stride covers exactly the pixels.
-			bmp = bmp.Clone (new Rectangle (0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+			Bitmap bmp = copy.Clone (new Rectangle (0, 0, copy.Width, copy.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+			copy.Dispose ();
 			System.Drawing.Imaging.BitmapData data = bmp.LockBits (new Rectangle (0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			byte* start = (byte*) data.Scan0.ToPointer ();
 			int sl = data.Stride;

@@ -151,6 +151,18 @@ namespace ButtonControl.Tests
 			button.Enabled = true;
 			Assert.Same (images [0], Box.Image);
 			Assert.Equal ("on", button.Tooltip);
+
+			// Through a base Control reference, and through the parent.
+			((Control) button).Enabled = false;
+			Assert.Same (images [3], Box.Image);
+			((Control) button).Enabled = true;
+			Assert.Same (images [0], Box.Image);
+			form.Enabled = false;
+			Assert.Same (images [3], Box.Image);
+			Assert.Equal ("off", button.Tooltip);
+			button.Enabled = false;
+			form.Enabled = true;
+			Assert.False (button.Enabled);
 		}
 
 		[Fact]
