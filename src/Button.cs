@@ -226,7 +226,7 @@ namespace ButtonControl
 			}
 			set 
 			{
-				base.Visible = (bool) value;
+				base.Visible = value;
 				// Reapplies the picture and tooltip for the current enabled state.
 				statusSetAction (Enabled);
 			}
@@ -359,7 +359,7 @@ namespace ButtonControl
 					if (n >= 256)
 						return 255;
 					else
-						return (byte) 0;
+						return 0;
 				}
 			}
 			Bitmap copy = new Bitmap (value);
@@ -376,8 +376,7 @@ namespace ButtonControl
 				byte b = *start;
 				byte g = *(start + 1);
 				byte r = *(start + 2);
-				// Alpha is read but written back unchanged, so transparency is kept.
-				byte a = *(start + 3);
+				// Alpha, the fourth byte, is left unchanged, so transparency is kept.
 				*start = AdjustPixelValue (b, adjust, add);
 				*(start + 1) = AdjustPixelValue (g, adjust, add);
 				*(start + 2) = AdjustPixelValue (r, adjust, add);
@@ -392,7 +391,7 @@ namespace ButtonControl
 
 
 		#region Visual management
-		public Image ButtonImage                                    //#ImageProperty set
+		public Image ButtonImage
 		{
 			get
 			{
