@@ -348,9 +348,9 @@ namespace ButtonControl
 
 			// Scales a channel, then clamps it to 0..255. With 1.2 and +10: 200 gives 250 and 220
 			// gives 274, clamped to 255. With 0.85 and -10: 10 gives -1.5, clamped to 0.
-			byte AdjustPixelValue (byte pixel, double o, int p)
+			byte AdjustPixelValue (byte pixel, double factor, int offset)
 			{
-				double n = pixel * o + p;
+				double n = pixel * factor + offset;
 
 				if (n < 256 && n >= 0)
 				{ return (byte) n; }
@@ -369,9 +369,9 @@ namespace ButtonControl
 			copy.Dispose ();
 			System.Drawing.Imaging.BitmapData data = bmp.LockBits (new Rectangle (0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			byte* start = (byte*) data.Scan0.ToPointer ();
-			int sl = data.Stride;
-			int length = data.Height;
-			for (int i = 0; i < (length * sl); i += 4)
+			int stride = data.Stride;
+			int height = data.Height;
+			for (int i = 0; i < (height * stride); i += 4)
 			{
 				byte b = *start;
 				byte g = *(start + 1);
