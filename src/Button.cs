@@ -62,11 +62,11 @@ namespace ButtonControl
 				  {
 					  // The sequence is MouseDown, ButtonClicked, MouseUp, so State ends as
 					  // MouseUp.
-					  focused = true;  //jump over check 
+					  mouseOver = true;  //jump over check 
 					  OnMyMouseEvent (new  MyMouseEventArgs (EventTypeButton.MouseDown));        
 					  OnMyEvent (new MyEventArgs  (EventTypeButton.ButtonClicked));         
 					  OnMyMouseEvent (new  MyMouseEventArgs (EventTypeButton.MouseUp));
-					  focused = false;
+					  mouseOver = false;
 				  }
 			  }));
 		}
@@ -99,7 +99,7 @@ namespace ButtonControl
 
 		private EventTypeButton buttonState = EventTypeButton.None;
 
-		private bool togglebutton = false;
+		private bool imageAutoReset = false;
 
 		protected virtual void OnMyEvent (MyEventArgs e) 
 		{
@@ -124,7 +124,7 @@ namespace ButtonControl
 
 		#region Image management
 
-		bool focused = false;
+		bool mouseOver = false;
 		bool keypressedMouseLeft = false;
 
 		Color overlaycolor;
@@ -243,7 +243,7 @@ namespace ButtonControl
 			{
 
 				// While the pointer is over the button, the hover or pressed image is kept.
-				if (focused == false)
+				if (mouseOver == false)
 
 					setPicture (image1);
 
@@ -256,7 +256,7 @@ namespace ButtonControl
 			else 
 			{
 				setPicture (image4);
-				focused = false;
+				mouseOver = false;
 				timerStop ();
 				if (enabledTooltipText != null)
 					Tooltip = disabledTooltipText;
@@ -547,7 +547,7 @@ namespace ButtonControl
 
 		private void pictureBox1_MouseLeave (object sender, EventArgs e)
 		{
-			focused = false;
+			mouseOver = false;
 			ButtonUp ();
 		}
 
@@ -555,7 +555,7 @@ namespace ButtonControl
 		{
 			set
 			{
-				togglebutton = value;
+				imageAutoReset = value;
 			}
 		}
 
@@ -563,7 +563,7 @@ namespace ButtonControl
 		{
 			keypressedMouseLeft = false;
 			timerStop ();
-			togglebutton = false;
+			imageAutoReset = false;
 			if (Enabled)
 			{
 
@@ -601,7 +601,7 @@ namespace ButtonControl
 			if (keypressedMouseLeft == true && e.Button == MouseButtons.Left)
 			{
 				keypressedMouseLeft = false;
-				if (focused == true)
+				if (mouseOver == true)
 				{
 					OnMyEvent (new MyEventArgs (EventTypeButton.ButtonClicked));
 					if (Enabled)
@@ -613,16 +613,16 @@ namespace ButtonControl
 					OnMyMouseEvent (new MyMouseEventArgs (EventTypeButton.MouseUp));
 					// With ButtonImageAutoReset set, the normal image returns right after one
 					// click and the flag is cleared.
-					if (this.togglebutton)
+					if (this.imageAutoReset)
 					{
-						focused = false;
+						mouseOver = false;
 						if (Enabled)
 						{
 
 							setPicture (image1);
 
 						}
-						this.togglebutton = false;
+						this.imageAutoReset = false;
 					}
 				}
 			}
@@ -631,12 +631,12 @@ namespace ButtonControl
 		private void pictureBox1_MouseMove (object sender, MouseEventArgs e)
 		{
 			if (!Enabled) return;
-			if (focused)
+			if (mouseOver)
 			{
 				// Bounds are inclusive and are checked against the whole control's size.
 				if (e.X < 0 || e.Y < 0 || e.X > this.Width || e.Y > this.Height)
 				{
-					focused = false;
+					mouseOver = false;
 					setPicture (image1);
 				}
 			}
@@ -644,7 +644,7 @@ namespace ButtonControl
 			{
 				if (e.X >= 0 && e.Y >= 0 && e.X <= this.Width && e.Y <= this.Height)
 				{
-					focused = true;
+					mouseOver = true;
 					if (keypressedMouseLeft)
 					{
 						setPicture (image3);
